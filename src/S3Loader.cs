@@ -19,7 +19,7 @@ public struct S3BundleDownOption
     public S3Object m_Bundle;
     public Option m_Option;
 
-    public S3BundleDownOption(S3Object _Bundle, Option _Option)
+    public S3BundleDownOption(S3Object _Bundle, Option _Option = null)
     {
         m_Bundle = _Bundle;
         m_Option = _Option;

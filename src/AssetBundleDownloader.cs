@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using AssetBundles;
+using UnityEngine;
+
+// Compares the bundles listed in S3 with the versions saved in the bundle folder
+// (assetversion.json) and gives the client data tables (<name>.cldata, CSV).
+public class AssetBundleDownloader : Single.MonoSingleton<AssetBundleDownloader>
+{
+    const string VersionFileName = "assetversion.json";
+
+    public string m_NewBundlePath = string.Empty;
+    public List<AssetVersionData> m_reqDownloadList = new List<AssetVersionData>();
+
+    public override void Initialize()
+    {
+        base.Initialize();
+        m_reqDownloadList.Clear();
+    }
+
+    // Requests each listed bundle whose saved version differs; done(true) when any is requested.
+    public void BundleVersionCheck(List<string> listKeys, Action<bool> done)
+    {
+        Dictionary<string, string> saved = new Dictionary<string, string>();
+        foreach (AssetVersionData data in LoadVersionData())
+        {
+            saved[data.Key] = data.Version;
+        }
+
+        m_reqDownloadList.Clear();
+        foreach (string strKey in listKeys)
+        {
+            string strName = Path.GetFileName(strKey);
+            string strVersion;
+            if (!saved.TryGetValue(strName, out strVersion) || strVersion != strKey)
+            {
+                m_reqDownloadList.Add(new AssetVersionData { Key = strName, Version = strKey });
+            }
+        }
+        done(m_reqDownloadList.Count > 0);
+    }
+
+    // Saves the versions of the requested bundles that are now in the folder.
+    public void CompleteDownSaveVersionData()
+    {
+        List<AssetVersionData> list = LoadVersionData();
+        foreach (AssetVersionData data in m_reqDownloadList)
+        {
+            if (!File.Exists(BundleFolder + data.Key)) continue;
+            list.RemoveAll(x => x.Key == data.Key);
+            list.Add(data);
+        }
+        File.WriteAllText(BundleFolder + VersionFileName, JsonUtility.ToJson(list));
+        m_reqDownloadList.Clear();
+    }
+
+    // The client data table of that name, or null when it is not downloaded.
+    public string GetLoadClientData(string strName)
+    {
+        string strPath = AssetBundleManager.BaseDownloadingURL + strName + ".cldata";
+        return File.Exists(strPath) ? File.ReadAllText(strPath) : null;
+    }
+
+    string BundleFolder { get { return Application.dataPath + m_NewBundlePath; } }
+
+    List<AssetVersionData> LoadVersionData()
+    {
+        string strPath = BundleFolder + VersionFileName;
+        return File.Exists(strPath) ? JsonUtility.FromJson<List<AssetVersionData>>(File.ReadAllText(strPath)) : new List<AssetVersionData>();
+    }
+}

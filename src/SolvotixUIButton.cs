@@ -1,0 +1,4 @@
+using UnityEngine.UI;
+
+// The project's own uGUI button.
+public class SolvotixUIButton : Button { }
