@@ -2,6 +2,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.IO.Compression;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using Amazon.S3;
@@ -45,6 +47,11 @@ public abstract class LauncherTest : IDisposable
         S3.s3ScenarioRunner = new S3KEY { S3BucketName = "runner" };
         Web = new GameObject("WebNetworkManager").AddComponent<WebNetworkManager>();
         Web.serverRoot = WebNetworkManager.SeverRoot.ServiceServer;
+        if (serverURL != null)
+        {
+            Web.serverRoot = WebNetworkManager.SeverRoot.CustomServer;
+            Web.m_strCustomServerURL = serverURL;
+        }
         new GameObject("SimulatorControlManager").AddComponent<SimulatorControlManager>();
         EngineHost.Frame();
     }
@@ -89,6 +96,30 @@ public abstract class LauncherTest : IDisposable
     }
 
     protected static string Notice => MainUIManager.instance.m_txtNotice.text;
+
+    protected static T Field<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).GetValue(target);
+    }
+
+    // The web server stand-in, in-process, with its users; the launcher's custom root points at it.
+    public const string Users = @"[
+ {""id"":""alice"",""password"":""pw-a"",""userIDX"":7,""userID"":""alice"",""expireTime"":4102444800,""optionList"":[{""option_id"":1001,""State"":1}],""versionList"":[""1.0.0""]},
+ {""id"":""bob"",""password"":""pw-b"",""userIDX"":8,""userID"":""bob"",""expireTime"":4102444800,""optionList"":[{""option_id"":2001,""State"":1}],""versionList"":[]}]";
+
+    protected HttpListener StartWebServer()
+    {
+        var socket = new TcpListener(IPAddress.Loopback, 0);
+        socket.Start();
+        int port = ((IPEndPoint)socket.LocalEndpoint).Port;
+        socket.Stop();
+        string url = "http://127.0.0.1:" + port + "/";
+        var listener = WebServerStandIn.Start(Put(Root + "/users.json", Users), url);
+        serverURL = url;
+        return listener;
+    }
+
+    string serverURL;
 
     public void Dispose()
     {
