@@ -462,8 +462,8 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
             if (mapList.Find(x => x.option_name.Equals(strOptionName)) != null)
             {
                 strPathList.Add(Application.dataPath + @"/MgeoViewer/MgeoData/" + strVersion + @"/" + strName);
-                StartCoroutine(Post(DownLoadProjectURL + pair.Key, strName, @"/MgeoViewer/MgeoData/" + strVersion + @"/", DownLoadPathFileSave));
-                StartCoroutine(ZipHelper.UnZipFilesAsyc(Application.dataPath + @"/MgeoViewer/MgeoData/" + strVersion + @"/" + strName, Application.dataPath + @"/MgeoViewer/MgeoData/" + strVersion + @"/", null, true, null, null));
+                StartCoroutine(Post(DownLoadProjectURL + pair.Key, strName, @"/MgeoViewer/MgeoData/" + strVersion + @"/", DownLoadPathFileSave, null, (strEnd) =>
+                    StartCoroutine(ZipHelper.UnZipFilesAsyc(Application.dataPath + @"/MgeoViewer/MgeoData/" + strVersion + @"/" + strName, Application.dataPath + @"/MgeoViewer/MgeoData/" + strVersion + @"/", null, true, null, null))));
             }
         }
     }
