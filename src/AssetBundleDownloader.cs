@@ -13,9 +13,11 @@ public class AssetBundleDownloader : Single.MonoSingleton<AssetBundleDownloader>
     public string m_NewBundlePath = string.Empty;
     public List<AssetVersionData> m_reqDownloadList = new List<AssetVersionData>();
 
+    // Loads the manifest of the bundles already in the folder; nothing is requested yet.
     public override void Initialize()
     {
         base.Initialize();
+        AssetBundleManager.Initialize();
         m_reqDownloadList.Clear();
     }
 
@@ -44,14 +46,14 @@ public class AssetBundleDownloader : Single.MonoSingleton<AssetBundleDownloader>
     // Saves the versions of the requested bundles that are now in the folder.
     public void CompleteDownSaveVersionData()
     {
-        List<AssetVersionData> list = LoadVersionData();
+        AssetVersionDataList saved = new AssetVersionDataList { List = LoadVersionData() };
         foreach (AssetVersionData data in m_reqDownloadList)
         {
             if (!File.Exists(BundleFolder + data.Key)) continue;
-            list.RemoveAll(x => x.Key == data.Key);
-            list.Add(data);
+            saved.List.RemoveAll(x => x.Key == data.Key);
+            saved.List.Add(data);
         }
-        File.WriteAllText(BundleFolder + VersionFileName, JsonUtility.ToJson(list));
+        File.WriteAllText(BundleFolder + VersionFileName, JsonUtility.ToJson(saved));
         m_reqDownloadList.Clear();
     }
 
@@ -62,11 +64,17 @@ public class AssetBundleDownloader : Single.MonoSingleton<AssetBundleDownloader>
         return File.Exists(strPath) ? File.ReadAllText(strPath) : null;
     }
 
+    [Serializable]
+    public class AssetVersionDataList
+    {
+        public List<AssetVersionData> List = new List<AssetVersionData>();
+    }
+
     string BundleFolder { get { return Application.dataPath + m_NewBundlePath; } }
 
     List<AssetVersionData> LoadVersionData()
     {
         string strPath = BundleFolder + VersionFileName;
-        return File.Exists(strPath) ? JsonUtility.FromJson<List<AssetVersionData>>(File.ReadAllText(strPath)) : new List<AssetVersionData>();
+        return File.Exists(strPath) ? JsonUtility.FromJson<AssetVersionDataList>(File.ReadAllText(strPath)).List : new List<AssetVersionData>();
     }
 }

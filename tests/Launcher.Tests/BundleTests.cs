@@ -111,6 +111,7 @@ public class BundleTests : LauncherTest
         Assert.Matches(@"^\d+ / 11$", dlg.m_txCount.text);
         Assert.False(MainUIManager.instance.UIOpenChecked(UI_TYPE.ASSETBUNDLEDOWN));
         Assert.Equal(new[] { "city.scene" }, AssetBundleManager.AssetBundleManifestObject.GetAllAssetBundles());
+        typeof(AssetBundleManager).GetProperty("AssetBundleManifestObject").SetValue(null, null); // as at a new start
         Assert.Equal(new[] { S.BUNDLE_CHECK, S.BUNDLE_COMPLETE, S.LAUNCHER_START }, Check());
     }
 
