@@ -40,7 +40,7 @@ public class NetworkManager : Single.MonoSingleton<NetworkManager>
     // The server's yes starts the build; a refusal shows the simulator as not running.
     public void RequestSimulatorStart(string version)
     {
-        var req = new ReqSimulatorStart { userIDX = userInfo == null ? 0 : userInfo.userIDX, version = version };
+        var req = new ReqSimulatorStart { userIDX = userInfo.userIDX, version = version };
         StartCoroutine(Request("simulator/start", req, (res) =>
         {
             LauncherManager.instance.SimulatorStart(version);

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Text;
 using Amazon.S3.Model;
 using UnityEngine;
