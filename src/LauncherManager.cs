@@ -1547,6 +1547,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         DirectoryInfo dir = new DirectoryInfo(strPath);
         if (!dir.Exists)
         {
+            strStartProjectPath = string.Empty;
             SimulatorControlManager.instance.SetControlState(LAUNCHER_STAGE.LOGIN_SUCCESS, LAUNCHER_COMMAND.SIMULATOR_EXE.ToString(), CONTROL_RESULT.No_simulator_installed);
             return false;
         }
