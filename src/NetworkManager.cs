@@ -18,8 +18,13 @@ public class NetworkManager : Single.MonoSingleton<NetworkManager>
         {
             userInfo = res.userInfo;
             LauncherManager.instance.SetIDPW(id, pw);
+            UserOptionListDataList list;
             foreach (Option option in res.optionList)
             {
+                if (LauncherManager.instance.m_userOptionListData.DicCategortyOption.TryGetValue(Option.GetCategory(option.option_id), out list))
+                {
+                    list.ListCategortyOption.FindAll(x => x.option_id == option.option_id).ForEach(x => x.State = option.State);
+                }
                 LauncherManager.instance.SetOption(option.option_id, option.State);
             }
             MainUIManager.instance.UIClose(UI_TYPE.MAIN);

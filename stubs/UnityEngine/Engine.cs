@@ -142,7 +142,7 @@ namespace UnityEngine
 
         public static string ToJson(object obj)
         {
-            return JsonSerializer.Serialize(obj, obj.GetType(), options);
+            return obj == null ? string.Empty : JsonSerializer.Serialize(obj, obj.GetType(), options);
         }
 
         public static T FromJson<T>(string json)

@@ -87,9 +87,6 @@ public class SimulatorTests : LauncherTest
         control.m_nControllerPort = ((IPEndPoint)controller.Client.LocalEndPoint).Port;
         SetOnline(true);
 
-        Launcher.LocalProjectStart("Simulator_2.0.0_Window");
-        Assert.Equal("No_simulator_installed", control.m_state.result);
-
         Launcher.LocalProjectStart(Install(Build));
         Assert.True(Playing);
         Assert.EndsWith("\"stage\":\"LOGIN_SUCCESS\",\"command\":\"SIMULATOR_EXE\",\"result\":\"success\"}", Received());
@@ -99,6 +96,9 @@ public class SimulatorTests : LauncherTest
         Assert.True(RunUntil(() => !Playing));
         Assert.False(Launcher.SimulatorStartCheck());
         Assert.Contains("\"status\":\"SIMULATORQUITSUCCES\"", Received());
+        Launcher.LocalProjectStart("Simulator_2.0.0_Window");
+        Assert.Equal("No_simulator_installed", control.m_state.result);
+        Assert.False(Launcher.SimulatorStartCheck());
     }
 
     [Fact]
@@ -190,11 +190,11 @@ public class SimulatorTests : LauncherTest
     [Fact]
     public void AccountFileReadsBackToTheSameUserAndOptionStates()
     {
+        using var server = StartWebServer();
         Scene();
+        Launcher.WaitLogin("alice", "pw-a");
+        Assert.True(RunUntil(() => NetworkManager.Instance.userInfo.userID == "alice"));
         SetOnline(true);
-        Func<OPTION_CATEGORY, Option> first = c => Launcher.m_userOptionListData.DicCategortyOption[c].ListCategortyOption[0];
-        first(OPTION_CATEGORY.Map).State = 1;
-        first(OPTION_CATEGORY.EgoVehicle).State = 2;
         Launcher.LocalProjectStart(Install(V2));
 
         EngineHost.Reset();
@@ -202,8 +202,8 @@ public class SimulatorTests : LauncherTest
         StartScene();
         Assert.True(RunUntil(() => Started));
         Launcher.KeylokUsbDataRead();
-        Assert.Equal("demo", NetworkManager.Instance.userInfo.userID);
-        Assert.Equal(1, first(OPTION_CATEGORY.Map).OptionValue);
-        Assert.Equal(2, first(OPTION_CATEGORY.EgoVehicle).OptionValue);
+        Func<OPTION_CATEGORY, Option> first = c => Launcher.m_userOptionListData.DicCategortyOption[c].ListCategortyOption[0];
+        Assert.Equal("alice", NetworkManager.Instance.userInfo.userID);
+        Assert.Equal((1, 0), (first(OPTION_CATEGORY.Map).OptionValue, first(OPTION_CATEGORY.EgoVehicle).OptionValue));
     }
 }
