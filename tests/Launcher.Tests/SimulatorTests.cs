@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -122,12 +123,9 @@ public class SimulatorTests : LauncherTest
     {
         var build = Scene(Key);
         Install(Build);
+        using var server = StartWebServer();
         Web.serverRoot = WebNetworkManager.SeverRoot.CustomServer;
-        var free = new TcpListener(IPAddress.Loopback, 0);
-        free.Start();
-        Web.m_strCustomServerURL = $"http://127.0.0.1:{((IPEndPoint)free.LocalEndpoint).Port}/";
-        free.Stop();
-        using var server = WebServerStandIn.Start(Put(Root + "/users.json", "[]"), Web.m_strCustomServerURL);
+        Web.m_strCustomServerURL = server.Prefixes.First();
 
         Launcher.ProjectStart(build);
         Assert.True(Playing);
