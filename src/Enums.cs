@@ -60,8 +60,3 @@ public enum PLATFORM { LAUNCHER }
 public enum UsbOption_SUBCATEGORY { NONE = 0, STANDARD = 1, MASTER = 2 }
 
 public enum UIControl_Type { SELECT }
-
-namespace Solvotix.Launcher
-{
-    // Named by a using in LauncherManager; nothing in it is called.
-}

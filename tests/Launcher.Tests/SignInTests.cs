@@ -84,6 +84,9 @@ public class SignInTests : LauncherTest
         Assert.Equal("After initial login, you need a simulator and data to run.", Notice);
 
         string account = "{\"userIDX\":7,\"userID\":\"alice\",\"expireTime\":1}/{}/{\"ListCategortyOption\":[{\"option_id\":2001,\"State\":1}]}";
+        Put(Data + "/Version/AccountInfo.byte", account.Replace("alice", "bob"));
+        Launcher.KeylokUsbDataRead();
+        Assert.Equal("bob", NetworkManager.Instance.userInfo.userID);
         Put(Data + "/Version/V2AccountInfo.byte", CommonFunc.EncryptString(account, "ENCRYPTION_KEY"));
         Launcher.KeylokUsbDataRead();
         Assert.Equal("alice", NetworkManager.Instance.userInfo.userID);
