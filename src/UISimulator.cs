@@ -39,6 +39,13 @@ public class UISimulator : Dialog
     public Text m_txtList;
     public GameObject m_goPlaying;
 
+    // A new screen shows no simulator running.
+    public override void Initialize()
+    {
+        base.Initialize();
+        m_goPlaying.SetActive(false);
+    }
+
     public override void SetParam(Param _param)
     {
         base.SetParam(_param);

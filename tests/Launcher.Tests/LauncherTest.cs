@@ -36,6 +36,7 @@ public abstract class LauncherTest : IDisposable
         UnityWebRequest.HostMap["bundle-storage.example"] = "file://" + Root + "/bundles";
         UnityWebRequest.HostMap["runner.example"] = "file://" + Root + "/runner";
         SetOnline(false);
+        LocalServer.PollMilliseconds = 1000;
     }
 
     protected void StartScene()

@@ -23,6 +23,7 @@ public class SignInTests : LauncherTest
         using var server = StartWebServer();
         foreach (var (id, pw, owned, other) in new[] { ("alice", "pw-a", 1001, 2001), ("bob", "pw-b", 2001, 1001) })
         {
+            Application.Quit();
             EngineHost.Reset();
             StartSignedOut();
             Field<SolvotixUIInputField>(Main, "m_inputFieldID").text = id;

@@ -195,6 +195,7 @@ public class SimulatorTests : LauncherTest
         SetOnline(true);
         Launcher.LocalProjectStart(Install(V2));
 
+        Application.Quit();
         EngineHost.Reset();
         SetOnline(false);
         StartScene();
