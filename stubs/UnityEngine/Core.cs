@@ -103,11 +103,6 @@ namespace UnityEngine
             (component as MonoBehaviour)?.SendMessage("Awake");
             return component;
         }
-
-        public T GetComponent<T>() where T : Component
-        {
-            return components.OfType<T>().FirstOrDefault();
-        }
     }
 
     public class Transform : Component
