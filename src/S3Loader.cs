@@ -87,8 +87,8 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
 
     /// <summary>
     /// Uses lower-case stage names ("develop", "release", "beta") that differ from GetDefinepath,
-    /// so the scenario runner bucket has its own folder naming. The list is never cleared here, so
-    /// repeated calls append duplicates.
+    /// so the scenario runner bucket has its own folder naming. The list is cleared first, so each
+    /// listing holds every build once.
     /// </summary>
     public void GetScenarioRunnderList()
     {
@@ -116,6 +116,7 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
 
 
         string strOSType = "windows";
+        m_ListScenarioRunner.Clear();
         ListObjectsRequest request = new ListObjectsRequest()
         {
             BucketName = s3ScenarioRunner.S3BucketName,
@@ -128,9 +129,8 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
             {
                 scenariorunner.Response.S3Objects.ForEach((MgeoViewer) =>
                 {
-                    // Only zip archives count as scenario runner builds, and a key matches if
-                    // ".zip" appears anywhere in it.
-                    if (MgeoViewer.Key.Contains(".zip"))
+                    // Only keys that end in ".zip" count as scenario runner builds.
+                    if (MgeoViewer.Key.EndsWith(".zip"))
                     {
                         m_ListScenarioRunner.Add(MgeoViewer);
                     }
@@ -139,7 +139,7 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
         });
     }
     /// <summary>
-    /// Matches each server-reported version against the listed runner archives by substring. If
+    /// Matches each server-reported version against the listed runner archives by name. If
     /// m_ListScenarioRunner has not been filled yet, nothing is found. The matched list is rebuilt
     /// on each call, but the server version list keeps growing.
     /// </summary>
@@ -152,9 +152,9 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
             m_ServertoVersionScenarioRunner.Add(VersionList[i]);
             MLog.Log(LOG_LEVEL.LEVEL3, "Count of list scenario runner: " + m_ListScenarioRunner.Count.ToString());
 
-            // Find returns the first key containing the version text, so a version like "1.1" also
-            // matches "1.10".
-            S3Object viwerVersionObject = m_ListScenarioRunner.Find(X => X.Key.Contains(VersionList[i]));
+            // The archive of a version is named "ScenarioRunner_<version>.zip", so "1.1" does not
+            // match "1.10".
+            S3Object viwerVersionObject = m_ListScenarioRunner.Find(X => X.Key.EndsWith("_" + VersionList[i] + ".zip"));
             if (viwerVersionObject != null) {
                 m_CheckVersionScenarioRunner.Add(viwerVersionObject);
             }
@@ -181,8 +181,8 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
             {
                 BundleObject.Response. S3Objects.ForEach((MgeoViewer) =>
                 {
-                    // Keeps only Windows viewer objects, where the key contains "win" anywhere.
-                    if (MgeoViewer.Key.Contains(strWinLin))
+                    // Keeps only Windows viewer objects, whose '_'-separated name has a "win" part.
+                    if (MgeoViewer.Key.Contains("_" + strWinLin))
                     {
                         m_ListMgeoViewerList.Add(MgeoViewer);
                     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Amazon.S3.Model;
 using UnityEngine;
 using Xunit;
@@ -19,6 +20,7 @@ public class S3JobTests : LauncherTest
         const string v = "mgeo_mscenario_editor/mgeo_viewer/";
         Put(OneBuild + v + "Release/MgeoViewer_win_1.0.zip", "");
         Put(OneBuild + v + "Release/MgeoViewer_linux_1.0.zip", "");
+        Put(OneBuild + v + "Release/MgeoViewer_darwin_1.0.zip", "");
         const string d = v + "mgeodata/Release/1.0/";
         foreach (var map in new[] { "city", "town" })
         {
@@ -47,14 +49,17 @@ public class S3JobTests : LauncherTest
     public void RunnerBuildsAreListedAndMatchedToServerVersions()
     {
         const string w = "scenario_runner/release/windows/";
-        foreach (var name in new[] { "ScenarioRunner_1.0.0.zip", "ScenarioRunner_1.1.0.zip", "notes.txt" })
+        foreach (var name in new[] { "ScenarioRunner_1.0.0.zip", "ScenarioRunner_1.1.0-rc1.zip", "ScenarioRunner_1.1.0.zip", "ScenarioRunner_1.1.0.zip.sha256", "notes.txt" })
             Put(Runner + w + name, "");
         Put(Runner + "scenario_runner/develop/windows/ScenarioRunner_2.0.0.zip", "");
         StartScene();
 
         S3.GetScenarioRunnderList();
         Assert.True(RunUntil(() => S3.m_ListScenarioRunner.Count > 0));
-        Assert.Equal(new[] { w + "ScenarioRunner_1.0.0.zip", w + "ScenarioRunner_1.1.0.zip" }, Keys(S3.m_ListScenarioRunner));
+        Put(Runner + w + "ScenarioRunner_1.2.0.zip", "");
+        S3.GetScenarioRunnderList();
+        Assert.True(RunUntil(() => S3.m_ListScenarioRunner.Exists(x => x.Key.EndsWith("1.2.0.zip"))));
+        Assert.Equal(new[] { "1.0.0.zip", "1.1.0-rc1.zip", "1.1.0.zip", "1.2.0.zip" }.Select(x => w + "ScenarioRunner_" + x), Keys(S3.m_ListScenarioRunner));
 
         S3.FindVersion(new List<string> { "1.1.0", "2.0.0" });
         Assert.Equal(new[] { w + "ScenarioRunner_1.1.0.zip" }, Keys(S3.m_CheckVersionScenarioRunner));
