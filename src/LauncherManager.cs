@@ -1456,7 +1456,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     /// <param name="progressAction">압축해제 작업 진행상태</param>
     public void InstallProject(S3Object s3Object, System.Action action, System.Action<float> progressAction)
     {
-        InstallProject(GetSimulatorVersion(DownloadingObject), action, progressAction);
+        InstallProject(GetSimulatorVersion(s3Object), action, progressAction);
     }
 
     public void InstallProject(string strVersion, System.Action action, System.Action<float> progressAction)
