@@ -167,6 +167,7 @@ public class UIAssetBundleDownload : Dialog
     {
         MaxCount = bundleDownloadParam.m_ListBundleList.Count;
         CurCount = 0;
+        downItems.Clear();
 
         StartCoroutine(PersentCheck());
     }

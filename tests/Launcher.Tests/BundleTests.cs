@@ -113,6 +113,11 @@ public class BundleTests : LauncherTest
         Assert.Equal(new[] { "city.scene" }, AssetBundleManager.AssetBundleManifestObject.GetAllAssetBundles());
         typeof(AssetBundleManager).GetProperty("AssetBundleManifestObject").SetValue(null, null); // as at a new start
         Assert.Equal(new[] { S.BUNDLE_CHECK, S.BUNDLE_COMPLETE, S.LAUNCHER_START }, Check());
+        Own(1002);
+        Bundle("highway.scene");
+        Assert.Contains(S.BUNDLE_DOWNLOADING, Check());
+        Assert.Equal((1, 1), (dlg.MaxCount, dlg.CurCount));
+        Assert.InRange(dlg.m_StateProgress.value, 0f, 1f);
     }
 
     [Fact]
