@@ -74,7 +74,7 @@ public class UISimulator : Dialog
         {
             sb.Append(launcher.GetSimulatorVersion(launcher.GetSimulatorVersion(item)));
             if (launcher.SimulatorInstallCheck(item)) sb.Append(" installed");
-            if (item == launcher.m_SelectInstallVersion) sb.Append(" selected");
+            if (item.Key == launcher.m_SelectInstallVersion?.Key) sb.Append(" selected");
             sb.AppendLine();
         }
         m_txtList.text = sb.ToString();
