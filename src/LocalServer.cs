@@ -40,6 +40,8 @@ public class LocalServer
                     }
                     catch
                     {
+                        // A poll cut off by OnDisable is no failed check.
+                        if (token.IsCancellationRequested) break;
                         m_CheckLocalServer = false;
                         m_falseCount++;
                     }
