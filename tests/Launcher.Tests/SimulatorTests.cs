@@ -61,10 +61,11 @@ public class SimulatorTests : LauncherTest
     [Fact]
     public void InstallUnzipsTheDownloadedBuildKeepingItsRunBit()
     {
-        var build = Scene(Key);
+        var build = Scene(Key, Key.Replace("1.0.0", "1.1.0"));
         float progress = 0;
         bool done = false;
-        Launcher.DownLoadProject(build, null, () => Launcher.InstallProject(build, () => done = true, p => progress = p));
+        Launcher.DownLoadProject(build, null, () => Launcher.DownLoadProject(S3.m_ListReleaseVersions[1], null,
+            () => Launcher.InstallProject(build, () => done = true, p => progress = p)));
 
         Assert.True(RunUntil(() => done));
         Assert.Equal(1f, progress);
@@ -182,6 +183,10 @@ public class SimulatorTests : LauncherTest
         Assert.Same(build, Launcher.m_SelectInstallVersion);
         Launcher.WaitSelect(null, "1.1.0");
         Assert.Same(S3.m_ListReleaseVersions[1], Launcher.m_SelectInstallVersion);
+        Assert.Contains("1.1.0 selected", Screen.m_txtList.text);
+        S3.GetObjects();
+        Assert.True(RunUntil(() => S3.m_ListReleaseVersions.Count == 2));
+        Screen.Refresh();
         Assert.Contains("1.1.0 selected", Screen.m_txtList.text);
     }
 
