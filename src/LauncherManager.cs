@@ -1736,6 +1736,11 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         if (!string.IsNullOrEmpty(www.error))
         {
             Debug.Log(www.error);
+            // A start step's download failed: the start goes on as it does with no connection.
+            if (lAUNCHER_STATE_TYPE == LAUNCHER_STATE_TYPE.DOWNLOAD_VERSIONING || lAUNCHER_STATE_TYPE == LAUNCHER_STATE_TYPE.DOWNLOAD_OPTIONLISTING || lAUNCHER_STATE_TYPE == LAUNCHER_STATE_TYPE.LAUNCHER_UPDATEPATCH)
+            {
+                lAUNCHER_STATE_TYPE = LAUNCHER_STATE_TYPE.OPTION_CONFIRM;
+            }
         }
         else
         {

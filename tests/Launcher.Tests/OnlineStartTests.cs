@@ -87,17 +87,18 @@ public class OnlineStartTests : LauncherTest
     }
 
     [Fact]
-    public void FailedDownloadIsLoggedAndTheStateStays()
+    public void FailedVersionDownloadIsLoggedAndTheStartGoesOnAsOffline()
     {
         SetOnline(true);
+        Put(Data + "/Version/optionList.byte", StartTests.OptionList);
         var log = new StringWriter();
         Console.SetOut(log);
         StartScene();
-        RunUntil(() => log.ToString().Contains("Cannot connect"));
+        bool started = Reaches(LAUNCHER_STATE_TYPE.LAUNCHER_START);
         Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
 
         Assert.Contains("Cannot connect to destination host", log.ToString());
-        Assert.Equal(LAUNCHER_STATE_TYPE.DOWNLOAD_VERSIONING, Launcher.lAUNCHER_STATE_TYPE);
+        Assert.True(started);
     }
 
     [Fact]
