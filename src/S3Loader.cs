@@ -140,12 +140,13 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
     }
     /// <summary>
     /// Matches each server-reported version against the listed runner archives by name. If
-    /// m_ListScenarioRunner has not been filled yet, nothing is found. The matched list is rebuilt
-    /// on each call, but the server version list keeps growing.
+    /// m_ListScenarioRunner has not been filled yet, nothing is found. Both lists are rebuilt on
+    /// each call.
     /// </summary>
     public void FindVersion(List<string> VersionList)
     {
         m_CheckVersionScenarioRunner.Clear();
+        m_ServertoVersionScenarioRunner.Clear();
         for (int i = 0; i < VersionList.Count; i++)
         {
             MLog.Log(LOG_LEVEL.LEVEL1, "Scenario Runner Version : " + VersionList[i]);
@@ -229,7 +230,7 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
 
     /// <summary>
     /// Fills m_ListBundleList, following S3 pagination, then reports through action whether the
-    /// versioned prefix was used. On an exception, action is never called.
+    /// versioned prefix was used. On an exception, action is called with the list so far.
     /// </summary>
     private void RequestListObjectsAsync(ListObjectsRequest req, bool isNewBundle, System.Action<bool> action=null)
     {
@@ -244,6 +245,8 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
             if (res.Exception != null)
             {
                 Debug.Log(string.Format("Exception occurred while requestion bundle list: {0}", res.Exception));
+                if (action != null)
+                    action(isNewBundle);
                 return;
             }
             else
@@ -364,9 +367,9 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
                     }
                 }
                 Debug.Log(string.Format("[S3] m_ListReleaseVersions {0}", m_ListReleaseVersions.Count));
-                if (action != null)
-                    action();
             }
+            if (action != null)
+                action();
             // Runs even when the simulator listing failed, so the viewer list still refreshes.
             GetaMgeoList();
         });
