@@ -1499,9 +1499,9 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
             FileName = "/bin/bash",
             UseShellExecute = false,
             Arguments = strPath,
-            RedirectStandardOutput = true,
+            RedirectStandardOutput = false,
             CreateNoWindow = true
-        });
+        }).Dispose();
     }
     public void ProjectStart(S3Object s3Object)
     {
@@ -1728,7 +1728,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     public IEnumerator Post(string strUrl, System.Action<byte[]> action = null, System.Action<float> progress = null)
     {
         System.DateTime StartTime = System.DateTime.Now;
-        UnityWebRequest www = UnityWebRequest.Get(strUrl);
+        using UnityWebRequest www = UnityWebRequest.Get(strUrl);
         var asyncOp = www.SendWebRequest();
 
         yield return StartCoroutine(DownloadProgress(asyncOp, progress));
@@ -1758,7 +1758,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     public IEnumerator Post(string strUrl, string strName, string strPath, System.Action<byte[], string, string> action = null, System.Action<float> progress = null, System.Action<string> actionEnd = null)
     {
         System.DateTime StartTime = System.DateTime.Now;
-        UnityWebRequest www = UnityWebRequest.Get(strUrl);
+        using UnityWebRequest www = UnityWebRequest.Get(strUrl);
         var asyncOp = www.SendWebRequest();
 
         yield return StartCoroutine(DownloadProgress(asyncOp, progress));
@@ -1800,7 +1800,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     public IEnumerator Postprogress(string strUrl, string strName, string strPath, System.Action<byte[], string, string> action = null, System.Action<string, float> progress = null, System.Action<string> actionEnd = null)
     {
         System.DateTime StartTime = System.DateTime.Now;
-        UnityWebRequest www = UnityWebRequest.Get(strUrl);
+        using UnityWebRequest www = UnityWebRequest.Get(strUrl);
         var dl = new DownloadHandlerFile(Application.dataPath + strPath + strName);
         dl.removeFileOnAbort = true;
         www.downloadHandler = dl;
