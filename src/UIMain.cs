@@ -217,10 +217,8 @@ public class UIMain : Dialog
             string id = m_inputFieldID.text;
             string pw = m_inputFieldPW.text;
 
-            if (string.IsNullOrEmpty(id) || string.IsNullOrEmpty(pw))
-                return;
-
-            NetworkManager.Instance.RequestLogin(id, pw);
+            if (!string.IsNullOrEmpty(id) && !string.IsNullOrEmpty(pw))
+                NetworkManager.Instance.RequestLogin(id, pw);
         }
 
         base.Update();
