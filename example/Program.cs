@@ -29,7 +29,7 @@ static class Program
         s3Loader.s3OneBuild = new S3KEY { S3BucketName = Setting("LAUNCHER_BUCKET", "onebuild") };
         s3Loader.s3ScenarioRunner = new S3KEY { S3BucketName = Setting("LAUNCHER_RUNNER_BUCKET", "scenariorunner") };
         WebNetworkManager web = new GameObject("WebNetworkManager").AddComponent<WebNetworkManager>();
-        web.serverRoot = Enum.Parse<WebNetworkManager.SeverRoot>(Setting("LAUNCHER_SERVER_ROOT", "CustomServer"));
+        web.serverRoot = Enum.Parse<WebNetworkManager.ServerRoot>(Setting("LAUNCHER_SERVER_ROOT", "CustomServer"));
         web.m_strCustomServerURL = Setting("LAUNCHER_SERVER", web.m_strCustomServerURL);
         SimulatorControlManager control = new GameObject("SimulatorControlManager").AddComponent<SimulatorControlManager>();
         control.m_nControllerPort = int.Parse(Setting("LAUNCHER_CONTROLLER_PORT", control.m_nControllerPort.ToString()));

@@ -7,7 +7,7 @@ using UnityEngine;
 public static class CommonFunc
 {
     // Free space of the data folder's drive, in MB.
-    public static long GetDirveFreeSize()
+    public static long GetDriveFreeSize()
     {
         return new DriveInfo(Path.GetFullPath(Application.dataPath)).AvailableFreeSpace / 1000000;
     }

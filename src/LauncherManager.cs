@@ -34,19 +34,19 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     const string versionCsvURL = "https://assets.example/Common/{0}/optionList.csv";
     const string LauncherUpdaterURL = "https://assets.example/Asset/LauncherUpdater/{0}/LauncherUpdater_{1}.zip";
 
-    const string VersionFolerPath = "/Version/";
-    const string VersionTxtPath = VersionFolerPath+"version.txt";
+    const string VersionFolderPath = "/Version/";
+    const string VersionTxtPath = VersionFolderPath+"version.txt";
     const string LauncherUpdaterFolderPath = @"/LauncherUpdater";
-    const string OptionCsvPath = VersionFolerPath + "optionList.byte";
-    const string AccountInfoPath = VersionFolerPath + "AccountInfo.byte";
+    const string OptionCsvPath = VersionFolderPath + "optionList.byte";
+    const string AccountInfoPath = VersionFolderPath + "AccountInfo.byte";
 
-    const string OptionCsvPathV2 = VersionFolerPath + "V2optionList.byte";
-    const string AccountInfoPathV2 = VersionFolerPath + "V2AccountInfo.byte";
+    const string OptionCsvPathV2 = VersionFolderPath + "V2optionList.byte";
+    const string AccountInfoPathV2 = VersionFolderPath + "V2AccountInfo.byte";
 
-    const string NotAutoPatchTxtPath = VersionFolerPath + "NotAutoPatch.txt";
-    const string NotRunnerPatchTxtPath = VersionFolerPath + "NotRunnerPatch.txt";
+    const string NotAutoPatchTxtPath = VersionFolderPath + "NotAutoPatch.txt";
+    const string NotRunnerPatchTxtPath = VersionFolderPath + "NotRunnerPatch.txt";
     public const string DownLoadProjectURL = "https://assets.example/";
-    public const string DownLoadRunnderURL = "https://runner.example/";
+    public const string DownLoadRunnerURL = "https://runner.example/";
 
     public string ProjectPath = string.Empty;
     string ID = string.Empty;
@@ -224,7 +224,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     {
         string strFolderPath = string.Empty;
 
-        DirectoryInfo dir = new DirectoryInfo(Application.dataPath + strFolderPath + VersionFolerPath);
+        DirectoryInfo dir = new DirectoryInfo(Application.dataPath + strFolderPath + VersionFolderPath);
 
         //만약 폴더가 존재하지 않으면 생성
         if (!dir.Exists)
@@ -270,7 +270,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
         StartCoroutine
             (
-            ZipHelper.UnZipFilesAsyc
+            ZipHelper.UnZipFilesAsync
             (strPath + ".zip", strPath + "/",
             null, true, null,
             () =>
@@ -463,7 +463,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
             {
                 strPathList.Add(Application.dataPath + @"/MgeoViewer/MgeoData/" + strVersion + @"/" + strName);
                 StartCoroutine(Post(DownLoadProjectURL + pair.Key, strName, @"/MgeoViewer/MgeoData/" + strVersion + @"/", DownLoadPathFileSave, null, (strEnd) =>
-                    StartCoroutine(ZipHelper.UnZipFilesAsyc(Application.dataPath + @"/MgeoViewer/MgeoData/" + strVersion + @"/" + strName, Application.dataPath + @"/MgeoViewer/MgeoData/" + strVersion + @"/", null, true, null, null))));
+                    StartCoroutine(ZipHelper.UnZipFilesAsync(Application.dataPath + @"/MgeoViewer/MgeoData/" + strVersion + @"/" + strName, Application.dataPath + @"/MgeoViewer/MgeoData/" + strVersion + @"/", null, true, null, null))));
             }
         }
     }
@@ -504,7 +504,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
                 MainUIManager.instance.UIClose(UI_TYPE.ASSETBUNDLEDOWN);
 
                 LinuxPermissionSet();
-            }, _ListBundleList, DownLoadRunnderURL, Application.dataPath + @"/ScenarioRunner/", true)); // 에셋번들 다운로드 모달 팝업을 연다.
+            }, _ListBundleList, DownLoadRunnerURL, Application.dataPath + @"/ScenarioRunner/", true)); // 에셋번들 다운로드 모달 팝업을 연다.
     }
 
 
@@ -590,7 +590,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         return FunctionList.Find(X => X.option_id == Id) != null;
     }
 
-    private void BundleDownaload()
+    private void BundleDownload()
     {
         UserOptionListDataList List = null;
         List<Option> mapList = new List<Option>(); // 맵 선택 옵션에 보여질 리스트
@@ -757,7 +757,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
             }
         }
 
-        long FreeSize = CommonFunc.GetDirveFreeSize();
+        long FreeSize = CommonFunc.GetDriveFreeSize();
         long BundleTotalSize = 0;
         foreach (var item in DownList)
         {
@@ -768,7 +768,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         if (FreeSize < BundleTotalSize)
         {
             MainUIManager.instance.NoticeAlarm(string.Format("There is not enough space to store the data {0}Mb. \n It ends after 5 seconds.", BundleTotalSize - FreeSize));
-            StartCoroutine(LaucherQuit(BundleTotalSize, FreeSize));
+            StartCoroutine(LauncherQuit(BundleTotalSize, FreeSize));
             return;
         }
 
@@ -935,15 +935,15 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         return tOption;
     }
 
-    IEnumerator LaucherQuit(long BundleTotalSize, long FreeSize)
+    IEnumerator LauncherQuit(long BundleTotalSize, long FreeSize)
     {
-        float LaucherQuitTime = 5f;
+        float LauncherQuitTime = 5f;
 
-        while (LaucherQuitTime >= 0)
+        while (LauncherQuitTime >= 0)
         {
-            LaucherQuitTime -= Time.deltaTime;
+            LauncherQuitTime -= Time.deltaTime;
 
-            MainUIManager.instance.NoticeAlarm(string.Format("There is not enough space to store the data {0}Mb. \n It ends after {1} seconds.", BundleTotalSize - FreeSize, (int)LaucherQuitTime));
+            MainUIManager.instance.NoticeAlarm(string.Format("There is not enough space to store the data {0}Mb. \n It ends after {1} seconds.", BundleTotalSize - FreeSize, (int)LauncherQuitTime));
 
             yield return null;
         }
@@ -1171,7 +1171,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
                 BundleCheck();
                 break;
             case LAUNCHER_STATE_TYPE.BUNDLE_DOWNLOAD:
-                BundleDownaload();
+                BundleDownload();
                 break;
             case LAUNCHER_STATE_TYPE.BUNDLE_COMPLETE:
                 BundleFileCheck();
@@ -1187,7 +1187,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     void Update()
     {
         CheckLocalServer();
-        KeylokCheckOPenMain();
+        KeylokCheckOpenMain();
         UPDATE_STATE();
     }
 
@@ -1346,7 +1346,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         }
     }
 
-    void KeylokCheckOPenMain()
+    void KeylokCheckOpenMain()
     {
         if (m_keylokDriverWrapper.GetKeyCheckResult() && MainUIManager.instance.UIOpenChecked(UI_TYPE.SIMULATOR) == false && UsbInit == false)
         {
@@ -1482,7 +1482,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
         Debug.Log("Start Zip ExtractToDirectory");
 
-        StartCoroutine(ZipHelper.UnZipFilesAsyc(strPathVersion + ".zip", strPath, null, true, progressAction, action));
+        StartCoroutine(ZipHelper.UnZipFilesAsync(strPathVersion + ".zip", strPath, null, true, progressAction, action));
 
     }
 
@@ -1590,7 +1590,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     }
 
     Process MapViewerProcess;
-    public bool MapviwerStartCheck()
+    public bool MapViewerStartCheck()
     {
         return MapViewerProcess != null;
     }

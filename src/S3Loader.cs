@@ -64,18 +64,18 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
         string strDebugRelease = "Debug";
         switch (WebNetworkManager.instance.serverRoot)
         {
-            case WebNetworkManager.SeverRoot.DevServer:
-            case WebNetworkManager.SeverRoot.CustomServer:
+            case WebNetworkManager.ServerRoot.DevServer:
+            case WebNetworkManager.ServerRoot.CustomServer:
                 {
                     strDebugRelease = "Debug";
                 }
                 break;
-            case WebNetworkManager.SeverRoot.ServiceServer:
+            case WebNetworkManager.ServerRoot.ServiceServer:
                 {
                     strDebugRelease = "Release";
                 }
                 break;
-            case WebNetworkManager.SeverRoot.BetaServer:
+            case WebNetworkManager.ServerRoot.BetaServer:
                 {
                     strDebugRelease = "Stage";
                 }
@@ -90,23 +90,23 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
     /// so the scenario runner bucket has its own folder naming. The list is cleared first, so each
     /// listing holds every build once.
     /// </summary>
-    public void GetScenarioRunnderList()
+    public void GetScenarioRunnerList()
     {
         string strDebugRelease = "develop";
         switch (WebNetworkManager.instance.serverRoot)
         {
-            case WebNetworkManager.SeverRoot.DevServer:
-            case WebNetworkManager.SeverRoot.CustomServer:
+            case WebNetworkManager.ServerRoot.DevServer:
+            case WebNetworkManager.ServerRoot.CustomServer:
                 {
                     strDebugRelease = "develop";
                 }
                 break;
-            case WebNetworkManager.SeverRoot.ServiceServer:
+            case WebNetworkManager.ServerRoot.ServiceServer:
                 {
                     strDebugRelease = "release";
                 }
                 break;
-            case WebNetworkManager.SeverRoot.BetaServer:
+            case WebNetworkManager.ServerRoot.BetaServer:
                 {
                     strDebugRelease = "beta";
                 }
@@ -163,7 +163,7 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
     }
 
 
-    public void GetaMgeoList()
+    public void GetMgeoList()
     {
         string strWinLin = "win";
 
@@ -190,7 +190,7 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
                 });
             }
 
-            Debug.Log(string.Format("[S3] GetaMgeoList {0}", m_ListMgeoViewerList.Count));
+            Debug.Log(string.Format("[S3] GetMgeoList {0}", m_ListMgeoViewerList.Count));
         });
     }
 
@@ -371,10 +371,10 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
             if (action != null)
                 action();
             // Runs even when the simulator listing failed, so the viewer list still refreshes.
-            GetaMgeoList();
+            GetMgeoList();
         });
 
-        GetScenarioRunnderList();
+        GetScenarioRunnerList();
 
     }
 

@@ -149,7 +149,7 @@ public class UIAssetBundleDownload : Dialog
             {
                 m_txFileName.text = string.Format("File Unzip ing...");
                 // Unzip progress reuses the same bar, so it restarts from 0% for each archive.
-                yield return StartCoroutine(ZipHelper.UnZipFilesAsyc(downItems[i].strDownPath, downItems[i].strUnzipPath, null, true, DownProgress));
+                yield return StartCoroutine(ZipHelper.UnZipFilesAsync(downItems[i].strDownPath, downItems[i].strUnzipPath, null, true, DownProgress));
             }
 
         }

@@ -3,9 +3,9 @@ using UnityEngine;
 // Which web server the launcher talks to (scene values).
 public class WebNetworkManager : Single.MonoSingleton<WebNetworkManager>
 {
-    public enum SeverRoot { DevServer, CustomServer, ServiceServer, BetaServer }
+    public enum ServerRoot { DevServer, CustomServer, ServiceServer, BetaServer }
 
-    public SeverRoot serverRoot = SeverRoot.ServiceServer;
+    public ServerRoot serverRoot = ServerRoot.ServiceServer;
     public bool m_loaclServer;      // the web server is on the local network
     public string m_strDevServerURL = "https://dev-api.example/";
     public string m_strServiceServerURL = "https://api.example/";
@@ -16,9 +16,9 @@ public class WebNetworkManager : Single.MonoSingleton<WebNetworkManager>
     {
         switch (serverRoot)
         {
-            case SeverRoot.DevServer: return m_strDevServerURL;
-            case SeverRoot.BetaServer: return m_strBetaServerURL;
-            case SeverRoot.CustomServer: return m_strCustomServerURL;
+            case ServerRoot.DevServer: return m_strDevServerURL;
+            case ServerRoot.BetaServer: return m_strBetaServerURL;
+            case ServerRoot.CustomServer: return m_strCustomServerURL;
             default: return m_strServiceServerURL;
         }
     }

@@ -8,7 +8,7 @@ public static class ZipHelper
 {
     // Unzips one entry a frame into strOutPath, reporting progress (0..1), then calls onComplete.
     // Zip passwords are not supported; the launcher passes none.
-    public static IEnumerator UnZipFilesAsyc(string strZipPath, string strOutPath, string password, bool overwrite, Action<float> progress, Action onComplete = null)
+    public static IEnumerator UnZipFilesAsync(string strZipPath, string strOutPath, string password, bool overwrite, Action<float> progress, Action onComplete = null)
     {
         using (ZipArchive zip = ZipFile.OpenRead(strZipPath))
         {

@@ -47,10 +47,10 @@ public abstract class LauncherTest : IDisposable
         S3.s3OneBuild = new S3KEY { S3BucketName = "onebuild" };
         S3.s3ScenarioRunner = new S3KEY { S3BucketName = "runner" };
         Web = new GameObject("WebNetworkManager").AddComponent<WebNetworkManager>();
-        Web.serverRoot = WebNetworkManager.SeverRoot.ServiceServer;
+        Web.serverRoot = WebNetworkManager.ServerRoot.ServiceServer;
         if (serverURL != null)
         {
-            Web.serverRoot = WebNetworkManager.SeverRoot.CustomServer;
+            Web.serverRoot = WebNetworkManager.ServerRoot.CustomServer;
             Web.m_strCustomServerURL = serverURL;
         }
         new GameObject("SimulatorControlManager").AddComponent<SimulatorControlManager>();

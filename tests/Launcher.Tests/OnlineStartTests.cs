@@ -113,7 +113,7 @@ public class OnlineStartTests : LauncherTest
 
         foreach (var (root, stage) in new[] { ("DevServer", "Debug"), ("CustomServer", "Debug"), ("ServiceServer", "Release"), ("BetaServer", "Stage") })
         {
-            Web.serverRoot = Enum.Parse<WebNetworkManager.SeverRoot>(root);
+            Web.serverRoot = Enum.Parse<WebNetworkManager.ServerRoot>(root);
             Assert.Equal(stage, S3.GetDefinepath());
         }
     }

@@ -32,7 +32,7 @@ public class S3JobTests : LauncherTest
         Assert.True(RunUntil(() => Launcher.lAUNCHER_STATE_TYPE == LAUNCHER_STATE_TYPE.LAUNCHER_START));
         Launcher.SetOption(1001, 1);
 
-        S3.GetaMgeoList();
+        S3.GetMgeoList();
         S3.GetMgeoDataList("1.0");
         Assert.True(RunUntil(() => S3.m_ListMgeoViewerList.Count > 0 && S3.m_ListMgeoDataList.Count > 0));
         Assert.Equal(new[] { v + "Release/MgeoViewer_win_1.0.zip" }, Keys(S3.m_ListMgeoViewerList));
@@ -54,10 +54,10 @@ public class S3JobTests : LauncherTest
         Put(Runner + "scenario_runner/develop/windows/ScenarioRunner_2.0.0.zip", "");
         StartScene();
 
-        S3.GetScenarioRunnderList();
+        S3.GetScenarioRunnerList();
         Assert.True(RunUntil(() => S3.m_ListScenarioRunner.Count > 0));
         Put(Runner + w + "ScenarioRunner_1.2.0.zip", "");
-        S3.GetScenarioRunnderList();
+        S3.GetScenarioRunnerList();
         Assert.True(RunUntil(() => S3.m_ListScenarioRunner.Exists(x => x.Key.EndsWith("1.2.0.zip"))));
         Assert.Equal(new[] { "1.0.0.zip", "1.1.0-rc1.zip", "1.1.0.zip", "1.2.0.zip" }.Select(x => w + "ScenarioRunner_" + x), Keys(S3.m_ListScenarioRunner));
 

@@ -125,7 +125,7 @@ public class SimulatorTests : LauncherTest
         var build = Scene(Key);
         Install(Build);
         using var server = StartWebServer();
-        Web.serverRoot = WebNetworkManager.SeverRoot.CustomServer;
+        Web.serverRoot = WebNetworkManager.ServerRoot.CustomServer;
         Web.m_strCustomServerURL = server.Prefixes.First();
 
         Launcher.ProjectStart(build);
