@@ -127,12 +127,12 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
 
             if (scenariorunner.Exception == null)
             {
-                scenariorunner.Response.S3Objects.ForEach((MgeoViewer) =>
+                scenariorunner.Response.S3Objects.ForEach((ScenarioRunner) =>
                 {
                     // Only keys that end in ".zip" count as scenario runner builds.
-                    if (MgeoViewer.Key.EndsWith(".zip"))
+                    if (ScenarioRunner.Key.EndsWith(".zip"))
                     {
-                        m_ListScenarioRunner.Add(MgeoViewer);
+                        m_ListScenarioRunner.Add(ScenarioRunner);
                     }
                 });
             }
@@ -155,9 +155,9 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
 
             // The archive of a version is named "ScenarioRunner_<version>.zip", so "1.1" does not
             // match "1.10".
-            S3Object viwerVersionObject = m_ListScenarioRunner.Find(X => X.Key.EndsWith("_" + VersionList[i] + ".zip"));
-            if (viwerVersionObject != null) {
-                m_CheckVersionScenarioRunner.Add(viwerVersionObject);
+            S3Object runnerVersionObject = m_ListScenarioRunner.Find(X => X.Key.EndsWith("_" + VersionList[i] + ".zip"));
+            if (runnerVersionObject != null) {
+                m_CheckVersionScenarioRunner.Add(runnerVersionObject);
             }
         }
     }
@@ -175,12 +175,12 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
             BucketName = s3OneBuild.S3BucketName,
             Prefix = "mgeo_mscenario_editor/mgeo_viewer/" + strDebugRelease + "/",
         };
-        s3OneBuild.Client.ListObjectsAsync(request, (BundleObject) =>
+        s3OneBuild.Client.ListObjectsAsync(request, (MgeoViewerObject) =>
         {
 
-            if (BundleObject.Exception == null)
+            if (MgeoViewerObject.Exception == null)
             {
-                BundleObject.Response. S3Objects.ForEach((MgeoViewer) =>
+                MgeoViewerObject.Response.S3Objects.ForEach((MgeoViewer) =>
                 {
                     // Keeps only Windows viewer objects, whose '_'-separated name has a "win" part.
                     if (MgeoViewer.Key.Contains("_" + strWinLin))
@@ -210,16 +210,16 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
             BucketName = s3OneBuild.S3BucketName,
             Prefix = "mgeo_mscenario_editor/mgeo_viewer/mgeodata/" + strDebugRelease+"/"+ strSelectVersion + "/",
         };
-        s3OneBuild.Client.ListObjectsAsync(request, (BundleObject) =>
+        s3OneBuild.Client.ListObjectsAsync(request, (MgeoDataObject) =>
         {
 
-            if (BundleObject.Exception == null)
+            if (MgeoDataObject.Exception == null)
             {
-                BundleObject.Response.S3Objects.ForEach((MgeoViewer) =>
+                MgeoDataObject.Response.S3Objects.ForEach((MgeoData) =>
                 {
-                    if (MgeoViewer.Key.Contains(".zip"))
+                    if (MgeoData.Key.Contains(".zip"))
                     {
-                        m_ListMgeoDataList.Add(MgeoViewer);
+                        m_ListMgeoDataList.Add(MgeoData);
                     }
                 });
             }
@@ -389,11 +389,11 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
 
         m_ListScenarioList.Clear();
 
-        s3OneBuild.Client.ListObjectsAsync(request, (simulatorObject) =>
+        s3OneBuild.Client.ListObjectsAsync(request, (scenarioObject) =>
         {
-            if (simulatorObject.Exception == null)
+            if (scenarioObject.Exception == null)
             {
-                var resp = simulatorObject.Response;
+                var resp = scenarioObject.Response;
                 {
                     foreach (var item in resp.S3Objects)
                     {
@@ -410,16 +410,16 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
     /// The uploaded object is made publicly readable. The result is ignored, and the stream is not
     /// closed here.
     /// </summary>
-    public void UPLoadScenario(string m_fileName, FileStream m_stream)
+    public void UPLoadScenario(string strFileName, FileStream stream)
     {
         PutObjectRequest putRq = new PutObjectRequest()
         {
             BucketName = s3OneBuild.S3BucketName,
-            Key = m_fileName,
-            InputStream = m_stream,
+            Key = strFileName,
+            InputStream = stream,
             CannedACL = S3CannedACL.PublicRead,
         };
-        s3OneBuild.Client.PutObjectAsync(putRq, (simulatorObject) =>
+        s3OneBuild.Client.PutObjectAsync(putRq, (uploadObject) =>
         {
         });
 
