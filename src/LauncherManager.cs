@@ -146,9 +146,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         {
             PlayerPrefs.SetInt("UpdaterDelete", 1);
 
-            string strFolderPath = string.Empty;
-
-            DirectoryInfo dir = new DirectoryInfo(Application.dataPath + strFolderPath + LauncherUpdaterFolderPath);
+            DirectoryInfo dir = new DirectoryInfo(Application.dataPath + LauncherUpdaterFolderPath);
 
             if (dir.Exists)
             {
@@ -222,9 +220,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
     public void VersionCheck()
     {
-        string strFolderPath = string.Empty;
-
-        DirectoryInfo dir = new DirectoryInfo(Application.dataPath + strFolderPath + VersionFolderPath);
+        DirectoryInfo dir = new DirectoryInfo(Application.dataPath + VersionFolderPath);
 
         //만약 폴더가 존재하지 않으면 생성
         if (!dir.Exists)
@@ -242,19 +238,16 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     /// <param name="data"></param>
     private void VersionCheckDown(Byte[] data)
     {
-        string strFolderPath = string.Empty;
-
-        File.WriteAllBytes(Application.dataPath + strFolderPath + VersionTxtPath, data);
+        File.WriteAllBytes(Application.dataPath + VersionTxtPath, data);
 
         lAUNCHER_STATE_TYPE = LAUNCHER_STATE_TYPE.DOWNLOAD_CLIENTDATA;
     }
 
     private void LauncherVersionCheckDown(Byte[] data)
     {
-        string strFolderPath = string.Empty;
         LinuxPermissionSet();
 
-        string strPath = Application.dataPath + strFolderPath + LauncherUpdaterFolderPath;
+        string strPath = Application.dataPath + LauncherUpdaterFolderPath;
 
         File.WriteAllBytes(strPath + ".zip", data);
 
@@ -283,11 +276,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
     private void VersionConfirm()
     {
-        System.DateTime dt = System.DateTime.Now;
-
-        string strFolderPath = string.Empty;
-
-        string[] strReadData = File.ReadAllLines(Application.dataPath + strFolderPath + VersionTxtPath);
+        string[] strReadData = File.ReadAllLines(Application.dataPath + VersionTxtPath);
         string[] strLauncherVerSplit = strReadData[0].Split(':');
         string[] strDatasplit = strReadData[1].Split(':');
 
@@ -298,33 +287,31 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         Debug.Log("Current Launcherversion : " + strlauncherVer);
         Debug.Log("S3 LauncherVersion : " + m_strLauncherVer);
 
-        if (!File.Exists(Application.dataPath + strFolderPath + NotAutoPatchTxtPath))
+        if (!File.Exists(Application.dataPath + NotAutoPatchTxtPath))
         {
-            StreamWriter wp = File.CreateText(Application.dataPath + strFolderPath + NotAutoPatchTxtPath);
+            StreamWriter wp = File.CreateText(Application.dataPath + NotAutoPatchTxtPath);
             wp.Write(false);
 
             wp.Close();
         }
 
-        if (!File.Exists(Application.dataPath + strFolderPath + NotRunnerPatchTxtPath))
+        if (!File.Exists(Application.dataPath + NotRunnerPatchTxtPath))
         {
-            StreamWriter wp = File.CreateText(Application.dataPath + strFolderPath + NotRunnerPatchTxtPath);
+            StreamWriter wp = File.CreateText(Application.dataPath + NotRunnerPatchTxtPath);
             wp.Write(false);
 
             wp.Close();
         }
 
 
-        string[] strNotAutoPatch = File.ReadAllLines(Application.dataPath + strFolderPath + NotAutoPatchTxtPath);
+        string[] strNotAutoPatch = File.ReadAllLines(Application.dataPath + NotAutoPatchTxtPath);
         bool bNotAutoPatch = false;
         bool.TryParse(strNotAutoPatch[0], out bNotAutoPatch);
         if (!bNotAutoPatch && (!strlauncherVer.Equals(m_strLauncherVer)))
         {
             MainUIManager.instance.UIOpen(UI_TYPE.NEWLAUNCHERDOWN);
 
-            string strFolderUpdaterPath = string.Empty;
-
-            DirectoryInfo dir = new DirectoryInfo(Application.dataPath + strFolderUpdaterPath + LauncherUpdaterFolderPath);
+            DirectoryInfo dir = new DirectoryInfo(Application.dataPath + LauncherUpdaterFolderPath);
 
             if (!dir.Exists)
             {
@@ -347,7 +334,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
                 if (string.IsNullOrEmpty(FileName))
                 {
-                    Directory.Delete(Application.dataPath + strFolderUpdaterPath + LauncherUpdaterFolderPath, true);
+                    Directory.Delete(Application.dataPath + LauncherUpdaterFolderPath, true);
                 }
                 else
                 {
@@ -367,9 +354,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
     public bool GetRunnerPatchState()
     {
-        string strFolderPath = string.Empty;
-
-        string[] strNotAutoPatch = File.ReadAllLines(Application.dataPath + strFolderPath + NotRunnerPatchTxtPath);
+        string[] strNotAutoPatch = File.ReadAllLines(Application.dataPath + NotRunnerPatchTxtPath);
         bool bNotAutoPatch = false;
         bool.TryParse(strNotAutoPatch[0], out bNotAutoPatch);
         return bNotAutoPatch;
@@ -983,7 +968,6 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     private void OptionListConfirm()
     {
         System.DateTime dt = System.DateTime.Now;
-        string strFolderPath = string.Empty;
 
         if (m_OptionList == null && !m_keylokDriverWrapper.GetKeyCheckResult())
         {
@@ -998,13 +982,12 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
             {
                 MLog.Log(LOG_LEVEL.LEVEL3, "Option List Setting");
 
-                string strCdata = ZipHelper.ByteToString(File.ReadAllBytes(Application.dataPath + strFolderPath + OptionCsvPath));
+                string strCdata = ZipHelper.ByteToString(File.ReadAllBytes(Application.dataPath + OptionCsvPath));
                 m_OptionList = CSVReader.ReadCSV(strCdata);
             }
             foreach (Dictionary<string, object> reader in m_OptionList)
             {
                 var newOption = new Option();
-                Dictionary<string, object> dic = new Dictionary<string, object>();
                 newOption.option_id = int.Parse(reader["option_id"].ToString());
                 newOption.option_name = reader["option_name"].ToString();
                 newOption.option_category = int.Parse(reader["option_category"].ToString());
@@ -1027,12 +1010,10 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
     private void OptionListDown(Byte[] data)
     {
-        string strFolderPath = string.Empty;
-
         string strData = ZipHelper.ByteToString(data);
         m_OptionList = CSVReader.ReadCSV(strData);
         byte[] byteData = ZipHelper.StringToByte(strData);
-        File.WriteAllBytes(Application.dataPath + strFolderPath + OptionCsvPath, byteData);
+        File.WriteAllBytes(Application.dataPath + OptionCsvPath, byteData);
 
         lAUNCHER_STATE_TYPE = LAUNCHER_STATE_TYPE.OPTION_CONFIRM;
     }
@@ -1112,10 +1093,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
     void UPDATE_STATE()
     {
-        System.DateTime dt = System.DateTime.Now;
-
-        string strType = "Debug";
-        strType = "Release";
+        string strType = "Release";
 
         switch (lAUNCHER_STATE_TYPE)
         {
@@ -1160,8 +1138,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
             case LAUNCHER_STATE_TYPE.LAUNCHER_UPDATEDOWNLOAD:
                 lAUNCHER_STATE_TYPE = LAUNCHER_STATE_TYPE.LAUNCHER_UPDATEPATCH;
 
-                string strUpdaterurl = string.Empty;
-                strUpdaterurl = string.Format(LauncherUpdaterURL, strType, "Win");
+                string strUpdaterurl = string.Format(LauncherUpdaterURL, strType, "Win");
                 DownloadProject(strUpdaterurl, LauncherVersionCheckDown);
                 break;
             case LAUNCHER_STATE_TYPE.OPTION_CONFIRM:
@@ -1181,7 +1158,6 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
             case LAUNCHER_STATE_TYPE._END:
                 break;
         }
-        System.DateTime dt2 = System.DateTime.Now;
     }
 
     void Update()
@@ -1461,8 +1437,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
     public void InstallProject(string strVersion, System.Action action, System.Action<float> progressAction)
     {
-        string strPath = string.Empty;
-        strPath = Application.dataPath + @"/Project/";
+        string strPath = Application.dataPath + @"/Project/";
         string strPathVersion = strPath + strVersion;
 
         DirectoryInfo CreateFolder = new DirectoryInfo(strPath);

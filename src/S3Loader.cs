@@ -342,11 +342,10 @@ public class S3Loader : Single.MonoSingleton<S3Loader>
                 {
                     foreach (var item in resp.S3Objects)
                     {
-                        bool isExSimulator = false;
                         // With a platform name set, only keys containing that name are kept.
                         // Without one, keys with more than three '_'-separated parts are dropped.
                         // For example "a_b_c.zip" splits into 3 parts and is kept.
-                        isExSimulator = (!string.IsNullOrEmpty(LauncherManager.instance.PlatformName));
+                        bool isExSimulator = !string.IsNullOrEmpty(LauncherManager.instance.PlatformName);
 
                         if (item.Key.Contains("Simulator"))
                         {
