@@ -72,7 +72,7 @@ public class UIAssetBundleDownload : Dialog
         public bool Start = false;
         public bool Check = false;
 
-        public float Persent = 0.0f;
+        public float Percent = 0.0f;
 
         public string strName = string.Empty;
         public string strDownPath = string.Empty;
@@ -157,10 +157,10 @@ public class UIAssetBundleDownload : Dialog
         s3FileDownloadParam.action();
     }
 
-    void DownProgress(float fPersent)
+    void DownProgress(float fPercent)
     {
-        m_txProgress.text = string.Format("{0}%", (int)(fPersent * 100.0f));
-        m_StateProgress.value = fPersent;
+        m_txProgress.text = string.Format("{0}%", (int)(fPercent * 100.0f));
+        m_StateProgress.value = fPercent;
     }
 
     public void AssetBundleDownLoad()
@@ -169,12 +169,12 @@ public class UIAssetBundleDownload : Dialog
         CurCount = 0;
         downItems.Clear();
 
-        StartCoroutine(PersentCheck());
+        StartCoroutine(PercentCheck());
     }
 
 
 
-    IEnumerator PersentCheck()
+    IEnumerator PercentCheck()
     {
         // Resets the count set in AssetBundleDownLoad, because bundles not requested by
         // AssetBundleDownloader are skipped.
@@ -196,8 +196,8 @@ public class UIAssetBundleDownload : Dialog
 
                 foreach (var bundle in AssetBundleDownloader.instance.m_reqDownloadList)
                 {
-                    string sBindlename = bundle.Key.Split('.')[0];
-                    if (strfileName.Equals(sBindlename))
+                    string strBundleName = bundle.Key.Split('.')[0];
+                    if (strfileName.Equals(strBundleName))
                     {
                         FindKey = bundle;
                         break;
@@ -232,12 +232,12 @@ public class UIAssetBundleDownload : Dialog
         // running.
         while (Check)
         {
-            float fPersent = (float)CurCount / (float)MaxCount;
+            float fPercent = (float)CurCount / MaxCount;
 
-            m_txProgress.text = string.Format("{0}%", (int)(fPersent * 100.0f));
+            m_txProgress.text = string.Format("{0}%", (int)(fPercent * 100.0f));
             m_txCount.text = string.Format("{0} / {1}", CurCount, MaxCount);
 
-            float Persent = 0.0f;
+            float Percent = 0.0f;
       
             for (int i = 0; i < downItems.Count; ++i)
             {
@@ -251,18 +251,18 @@ public class UIAssetBundleDownload : Dialog
                     }
                 }
                 
-                Persent += downItems[i].Persent;
+                Percent += downItems[i].Percent;
             }
 
             // Overall progress is the average of item progress. For example, 3 items at 1.0, 0.5
             // and 0 give 0.5.
-            m_StateProgress.value = Persent / (float)MaxCount;
+            m_StateProgress.value = Percent / MaxCount;
 
 
-            string dote = ".";
+            string dots = ".";
             for (int i = 0; i < loadCount; i++)
             {
-                dote += ".";
+                dots += ".";
             }
             loadCount++;
             // The dot suffix cycles from 1 to 6 dots.
@@ -270,9 +270,9 @@ public class UIAssetBundleDownload : Dialog
             {
                 loadCount = 0;
             }
-            m_txFileName.text = strDownLoading + dote;
+            m_txFileName.text = strDownLoading + dots;
             yield return new WaitForSeconds(0.3f);
-            Check = (CurCount == MaxCount) ? false : true;
+            Check = CurCount != MaxCount;
         }
 
         bundleDownloadParam.action();
@@ -281,12 +281,12 @@ public class UIAssetBundleDownload : Dialog
     /// <summary>
     /// Items are matched by file name only, so two bundles with the same name share one entry.
     /// </summary>
-    void DownCheck(string strName , float fPersent)
+    void DownCheck(string strName , float fPercent)
     {
         int FindIndex = downItems.FindIndex(x => x.strName.Equals(strName));
         if (FindIndex != -1)
         {
-            downItems[FindIndex].Persent = fPersent;
+            downItems[FindIndex].Percent = fPercent;
         }
     }
 
@@ -296,7 +296,7 @@ public class UIAssetBundleDownload : Dialog
         if (FindIndex != -1)
         {
             downItems[FindIndex].Check = true;
-            downItems[FindIndex].Persent = 1.0f;
+            downItems[FindIndex].Percent = 1.0f;
             // CurCount drives the end of the loop, and CurDownCount frees a slot for the next
             // download.
             CurCount++;
