@@ -476,10 +476,10 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
     public void DownScenarioRunner(List<S3Object> _ListBundleList)
     {
-        string strURl = Application.dataPath + @"/ScenarioRunner/";
-        if (!Directory.Exists(strURl))
+        string strPath = Application.dataPath + @"/ScenarioRunner/";
+        if (!Directory.Exists(strPath))
         {
-            Directory.CreateDirectory(strURl);
+            Directory.CreateDirectory(strPath);
         }
 
         MainUIManager.instance.UIOpen(UI_TYPE.ASSETBUNDLEDOWN, new UIAssetBundleDownload.S3FileDownloadParam(
@@ -502,7 +502,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         string ClientDataMap = "MapData";
         string ClientDataNetwork = "NetworkData";
         string ClientDataObstacle = "ObstacleData";
-        string ClientDataPedstrian = "PedstrianData";
+        string ClientDataPedestrian = "PedstrianData";
         string ClientDataSurroundvehicle = "SurroundVehicleData";
         string ClientDataSensor = "SensorData";
         string ClientDataScenario = "ScenarioEtcData";
@@ -511,7 +511,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         m_dicResourceData.Add(OPTION_CATEGORY.Map, MData.LoadData(AssetBundleDownloader.instance.GetLoadClientData(ClientDataMap), OPTION_CATEGORY.Map));
         m_dicResourceData.Add(OPTION_CATEGORY.EgoVehicle, MData.LoadData(AssetBundleDownloader.instance.GetLoadClientData(ClientDataEgovehicle), OPTION_CATEGORY.EgoVehicle));
         m_dicResourceData.Add(OPTION_CATEGORY.SurroundVehicle, MData.LoadData(AssetBundleDownloader.instance.GetLoadClientData(ClientDataSurroundvehicle), OPTION_CATEGORY.SurroundVehicle));
-        m_dicResourceData.Add(OPTION_CATEGORY.Pedestrian, MData.LoadData(AssetBundleDownloader.instance.GetLoadClientData(ClientDataPedstrian), OPTION_CATEGORY.Pedestrian));
+        m_dicResourceData.Add(OPTION_CATEGORY.Pedestrian, MData.LoadData(AssetBundleDownloader.instance.GetLoadClientData(ClientDataPedestrian), OPTION_CATEGORY.Pedestrian));
         m_dicResourceData.Add(OPTION_CATEGORY.Obstacle, MData.LoadData(AssetBundleDownloader.instance.GetLoadClientData(ClientDataObstacle), OPTION_CATEGORY.Obstacle));
         m_dicResourceData.Add(OPTION_CATEGORY.Network, MData.LoadData(AssetBundleDownloader.instance.GetLoadClientData(ClientDataNetwork), OPTION_CATEGORY.Network));
         m_dicResourceData.Add(OPTION_CATEGORY.Function, MData.LoadData(AssetBundleDownloader.instance.GetLoadClientData(ClientDataFunction), OPTION_CATEGORY.Function));
@@ -706,10 +706,10 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
                     }
                     else if (item.Key.Contains(".pedestrian"))// 보행자인 경우
                     {
-                        Option Findpedesstrian = GetCheckoptionList<MPedestrianData>(PedestrianList, strName);
-                        if (Findpedesstrian != null)
+                        Option FindPedestrian = GetCheckoptionList<MPedestrianData>(PedestrianList, strName);
+                        if (FindPedestrian != null)
                         {
-                            DownList.Add(new S3BundleDownOption(item, Findpedesstrian));
+                            DownList.Add(new S3BundleDownOption(item, FindPedestrian));
                         }
                         else
                         {
@@ -783,11 +783,11 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
         string[] AssetList = AssetBundleManager.AssetBundleManifestObject.GetAllAssetBundles();
 
-        List<string> AssetListMainfest = new List<string>();
+        List<string> AssetListManifest = new List<string>();
         foreach (string item in AssetList)
         {
-            AssetListMainfest.Add(item);
-            AssetListMainfest.Add(item + ".manifest");
+            AssetListManifest.Add(item);
+            AssetListManifest.Add(item + ".manifest");
         }
 
         UserOptionListDataList List = null;
@@ -836,17 +836,17 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
         foreach (FileInfo File in DirBundle.GetFiles())
         {
-            string strBundleName = File.Name.ToString();
+            string strBundleName = File.Name;
             if (strBundleName.Contains("win") || strBundleName.Contains("lin") || strBundleName.Contains("assetversion"))
             {
                 continue;
             }
 
-            string BundlenName = strBundleName.Split('.')[0];
+            string BundleName = strBundleName.Split('.')[0];
 
-            if (BundlenName.Contains("mapprefab"))
+            if (BundleName.Contains("mapprefab"))
             {
-                string strMapName = BundlenName.Replace("mapprefab", "");
+                string strMapName = BundleName.Replace("mapprefab", "");
                 Option Findmap = GetCheckoptionList<MMapData>(mapList, strMapName); // 맵 옵션 리스트 중 모델 이름 값이 같은 맵 옵션이 있는가
                 if (Findmap != null)
                 {
@@ -854,22 +854,22 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
                 }
             }
 
-            Option FindMapInfo = GetCheckoptionList<MMapData>(mapList, BundlenName); // 맵 옵션 리스트 중 모델 이름 값이 같은 맵 옵션이 있는가
+            Option FindMapInfo = GetCheckoptionList<MMapData>(mapList, BundleName); // 맵 옵션 리스트 중 모델 이름 값이 같은 맵 옵션이 있는가
             if (FindMapInfo == null)
             {
-                Option FindEgoVehicle = GetCheckoptionList<MEgoVehicleData>(EgoVehicleList, BundlenName);
+                Option FindEgoVehicle = GetCheckoptionList<MEgoVehicleData>(EgoVehicleList, BundleName);
                 if (FindEgoVehicle == null)
                 {
-                    Option FindSurroundVehicle = GetCheckoptionList<MSurroundVehicleData>(SurroundVehicleList, BundlenName);
+                    Option FindSurroundVehicle = GetCheckoptionList<MSurroundVehicleData>(SurroundVehicleList, BundleName);
                     if (FindSurroundVehicle == null)
                     {
-                        Option Findobstacle = GetCheckoptionList<MObstacleData>(ObstacleList, BundlenName);
+                        Option Findobstacle = GetCheckoptionList<MObstacleData>(ObstacleList, BundleName);
                         if (Findobstacle == null)
                         {
-                            Option FindMovingObject = GetCheckoptionList<MMovingObjectData>(MovingObjectList, BundlenName);
+                            Option FindMovingObject = GetCheckoptionList<MMovingObjectData>(MovingObjectList, BundleName);
                             if (FindMovingObject == null)
                             {
-                                Option Findfunction = GetCheckoptionList<MFunctionData>(FunctionList, BundlenName);
+                                Option Findfunction = GetCheckoptionList<MFunctionData>(FunctionList, BundleName);
                                 if (Findfunction == null)
                                 {
                                     if (FindMapInfo != null || FindEgoVehicle != null || FindSurroundVehicle != null || Findobstacle != null || FindMovingObject != null || Findfunction != null)
@@ -1911,13 +1911,12 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
     public void DeleteSimulator(string strVersion)
     {
         DirectoryInfo di = new DirectoryInfo(ProjectPath + @"Simulator/");
-        List<string> InstalinfoVersion = new List<string>();
 
         foreach (var item in di.GetDirectories())
         {
-            string strFoler = item.Name;
+            string strFolder = item.Name;
 
-            if (strVersion.Equals(GetSimulatorVersion(strFoler)))
+            if (strVersion.Equals(GetSimulatorVersion(strFolder)))
             {
                 item.Delete(true);
                 return;
@@ -1949,17 +1948,17 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
 
 
-        List<string> InstalinfoVersion = new List<string>();
+        List<string> InstallVersion = new List<string>();
         DirectoryInfo[] folderSimulator = di.GetDirectories();
         for (int i = 0; i < folderSimulator.Length; i++)
         {
-            string strFoler = folderSimulator[i].Name;
-            InstalinfoVersion.Add(GetSimulatorVersion(strFoler));
+            string strFolder = folderSimulator[i].Name;
+            InstallVersion.Add(GetSimulatorVersion(strFolder));
         }
 
         List<string> RemoveVersion = new List<string>();
 
-        foreach (var item in InstalinfoVersion)
+        foreach (var item in InstallVersion)
         {
             if (serverVersion.FindIndex(x => x.Equals(item)) == -1)
             {
@@ -1971,12 +1970,12 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
 
         for (int i = 0; i < folderSimulator.Length; i++)
         {
-            string strFoler = GetSimulatorVersion(folderSimulator[i].Name);
+            string strFolderVersion = GetSimulatorVersion(folderSimulator[i].Name);
 
 
             foreach (var reitem in RemoveVersion)
             {
-                if (strFoler.Equals(reitem))
+                if (strFolderVersion.Equals(reitem))
                 {
                     Removes.Add(folderSimulator[i]);
                 }
