@@ -74,7 +74,6 @@ public class UIMain : Dialog
                     pagePos = Vector3.zero;
 
                     m_SignBG.SetActive(false);
-                    m_SignBG.SetActive(false);
                     m_imgLogo.gameObject.SetActive(false);
                     m_TitleimgLogo.gameObject.SetActive(true);
                     m_TitleimgLogo.SetNativeSize();
