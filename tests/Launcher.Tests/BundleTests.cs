@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 using S = LAUNCHER_STATE_TYPE;
 
-// Issue 6: bundle list, client data, version check, download dialog.
+// Bundle list, client data, version check, download dialog.
 public class BundleTests : LauncherTest
 {
     const string V = "Asset/Bundle/Release/1.0/win/";

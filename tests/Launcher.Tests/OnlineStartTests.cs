@@ -3,7 +3,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 3: the online start (version check, self-update, option list, S3 listings, auto sign-in).
+// The online start (version check, self-update, option list, S3 listings, auto sign-in).
 public class OnlineStartTests : LauncherTest
 {
     const string Builds = "/buckets/onebuild/Asset/Simulator/";

@@ -6,7 +6,7 @@ using Amazon.S3.Model;
 using UnityEngine;
 using Xunit;
 
-// Issue 7: map data, scenario runner, scenario list and upload.
+// Map data, scenario runner, scenario list and upload.
 public class S3JobTests : LauncherTest
 {
     string OneBuild => Root + "/buckets/onebuild/";

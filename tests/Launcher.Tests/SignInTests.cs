@@ -3,7 +3,7 @@ using System.Reflection;
 using UnityEngine;
 using Xunit;
 
-// Issue 4: sign-in with ID and password, the USB licence key and the local licence server.
+// Sign-in with ID and password, the USB licence key and the local licence server.
 public class SignInTests : LauncherTest
 {
     UIMain Main => Object.FindObjectOfType<UIMain>();

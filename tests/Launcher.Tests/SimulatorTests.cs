@@ -12,7 +12,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Issue 5: simulator builds, the account file, the control status and the simulator screen.
+// Simulator builds, the account file, the control status and the simulator screen.
 public class SimulatorTests : LauncherTest
 {
     const string Build = "Simulator_1.0.0_Window", Key = "Asset/Simulator/Release/" + Build + ".zip", V2 = "Simulator_1.a.220801_Window";

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-// Issue 2: the start, offline, and the sign-in dialog.
+// The start, offline, and the sign-in dialog.
 public class StartTests : LauncherTest
 {
     public const string OptionList = "option_id,option_name,option_category,default_value\n1001,city,1,0\n2001,sedan,2,0\n2002,bus,2,3\n";
