@@ -1551,7 +1551,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         }
 
         SimulatorControlManager.instance.SetControlState(LAUNCHER_STAGE.LOGIN_SUCCESS, LAUNCHER_COMMAND.SIMULATOR_EXE.ToString(), CONTROL_RESULT.success);
-        SimulatorControlManager.instance.SendControllState();
+        SimulatorControlManager.instance.SendControlState();
         SaveProfile(strVersion);
 
         StartCoroutine(ProcessCheck());

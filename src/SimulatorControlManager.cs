@@ -34,7 +34,7 @@ public class SimulatorControlManager : Single.MonoSingleton<SimulatorControlMana
     {
         base.Initialize();
         if (m_client == null) m_client = new UdpClient();
-        SendControllState();
+        SendControlState();
     }
 
     public override void Release()
@@ -48,7 +48,7 @@ public class SimulatorControlManager : Single.MonoSingleton<SimulatorControlMana
     {
         bool changed = m_state.status != strStatus;
         m_state.status = strStatus;
-        if (changed) SendControllState();
+        if (changed) SendControlState();
     }
 
     public void SetControlState(LAUNCHER_STAGE stage, string strCommand, CONTROL_RESULT result)
@@ -59,7 +59,7 @@ public class SimulatorControlManager : Single.MonoSingleton<SimulatorControlMana
     }
 
     // Sent only while the connection is held; nothing answers.
-    public void SendControllState()
+    public void SendControlState()
     {
         if (m_client == null) return;
         m_state.platform = m_ePLATFORM_TYPE.ToString();

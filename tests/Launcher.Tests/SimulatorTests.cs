@@ -94,7 +94,7 @@ public class SimulatorTests : LauncherTest
         Assert.EndsWith("\"stage\":\"LOGIN_SUCCESS\",\"command\":\"SIMULATOR_EXE\",\"result\":\"success\"}", Received());
         Assert.StartsWith("{\"userIDX\":7", File.ReadAllText(Data + "/Version/AccountInfo.byte"));
         Assert.True(RunUntil(Launcher.SimulatorStartCheck));
-        control.SendControllState();
+        control.SendControlState();
         Assert.True(RunUntil(() => !Playing));
         Assert.False(Launcher.SimulatorStartCheck());
         Assert.Contains("\"status\":\"SIMULATORQUITSUCCES\"", Received());
