@@ -280,12 +280,12 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         string[] strLauncherVerSplit = strReadData[0].Split(':');
         string[] strDatasplit = strReadData[1].Split(':');
 
-        string m_strLauncherVer = strLauncherVerSplit[1];
+        string strS3LauncherVer = strLauncherVerSplit[1];
 
         string strlauncherVer = Application.version;
 
         Debug.Log("Current Launcherversion : " + strlauncherVer);
-        Debug.Log("S3 LauncherVersion : " + m_strLauncherVer);
+        Debug.Log("S3 LauncherVersion : " + strS3LauncherVer);
 
         if (!File.Exists(Application.dataPath + NotAutoPatchTxtPath))
         {
@@ -307,7 +307,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         string[] strNotAutoPatch = File.ReadAllLines(Application.dataPath + NotAutoPatchTxtPath);
         bool bNotAutoPatch = false;
         bool.TryParse(strNotAutoPatch[0], out bNotAutoPatch);
-        if (!bNotAutoPatch && (!strlauncherVer.Equals(m_strLauncherVer)))
+        if (!bNotAutoPatch && (!strlauncherVer.Equals(strS3LauncherVer)))
         {
             MainUIManager.instance.UIOpen(UI_TYPE.NEWLAUNCHERDOWN);
 
