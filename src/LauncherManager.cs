@@ -978,7 +978,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
         }
         else
         {
-            if (m_OptionList == null || (m_OptionList != null && m_OptionList.Count == 0))
+            if (m_OptionList == null || m_OptionList.Count == 0)
             {
                 MLog.Log(LOG_LEVEL.LEVEL3, "Option List Setting");
 

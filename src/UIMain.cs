@@ -62,7 +62,7 @@ public class UIMain : Dialog
 
         IDPWSet();
 
-        Debug.Log(string.Format("[UIMain] Initialize"));
+        Debug.Log("[UIMain] Initialize");
 
         m_txtVersion.text = Application.version;
 
