@@ -489,7 +489,7 @@ public class LauncherManager : Single.MonoSingleton<LauncherManager>
                 MainUIManager.instance.UIClose(UI_TYPE.ASSETBUNDLEDOWN);
 
                 LinuxPermissionSet();
-            }, _ListBundleList, DownLoadRunnerURL, Application.dataPath + @"/ScenarioRunner/", true)); // 에셋번들 다운로드 모달 팝업을 연다.
+            }, _ListBundleList, DownLoadRunnerURL, strPath, true)); // 에셋번들 다운로드 모달 팝업을 연다.
     }
 
 
